@@ -1,0 +1,25 @@
+using System.Windows.Forms;
+using Xunit;
+
+namespace FenraVia.Tests
+{
+    public class ArrencadaTests
+    {
+        [Fact]
+        public void Arrenca_LlegeixLesCentralsILaConfiguracio_ITriaLaCentralDesada()
+        {
+            string carpeta = Programa.NovaCarpeta();
+            using (Programa p = Programa.Arrenca(carpeta))
+            {
+                Assert.Equal(new object[] { "Ademco Vista", "Bosch", "Galaxy", "Napco", "Paradox" },
+                    p.Ui(() => { object[] items = new object[5]; p.Camp<ComboBox>("CB_tipusPanel").Items.CopyTo(items, 0); return items; }));
+                p.EsperaLog("Configuración leída");
+                p.Tria("CB_tipusPanel", "Napco");
+            }
+            using (Programa p = Programa.Arrenca(carpeta))
+            {
+                Assert.Equal("Napco", p.Ui(() => p.Camp<ComboBox>("CB_tipusPanel").Text));
+            }
+        }
+    }
+}

@@ -1,0 +1,157 @@
+using System;
+using System.Diagnostics;
+using System.Drawing;
+using System.IO;
+using System.Reflection;
+using System.Text;
+using System.Threading;
+using System.Windows.Forms;
+using FenraVia;
+using Microsoft.Win32;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace FenraVia.Tests
+{
+    /// <summary>
+    /// The program as a user starts it: FPrincipal run by Application.Run in a working folder made
+    /// from the build output, with what its window shows read back.
+    /// </summary>
+    public sealed class Programa : IDisposable
+    {
+        public FPrincipal Form;
+        private Thread fil;
+
+        // A working folder made from the build output. The tests' registry is their own
+        // (MONO_REGISTRY_PATH), so a first start only needs its settings wiped.
+        public static string NovaCarpeta(bool primeraArrencada = true)
+        {
+            string origen = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../../src/bin/Debug/net48"));
+            string carpeta = Path.Combine(Path.GetTempPath(), "fenravia-" + Guid.NewGuid().ToString("N").Substring(0, 8));
+            foreach (string f in Directory.GetFiles(origen, "*", SearchOption.AllDirectories))
+            {
+                string desti = Path.Combine(carpeta, f.Substring(origen.Length + 1));
+                Directory.CreateDirectory(Path.GetDirectoryName(desti));
+                File.Copy(f, desti);
+            }
+            // The port pair outlives the program, as a driver's ports do; it ends with the tests.
+            AppDomain.CurrentDomain.ProcessExit += (s, e) =>
+            {
+                try
+                {
+                    Process.GetProcessById(int.Parse(File.ReadAllLines(Path.Combine(carpeta, ".CNC7"))[0])).Kill();
+                }
+                catch (Exception)
+                {
+                }
+            };
+            if (primeraArrencada)
+            {
+                RegistryKey software = Registry.Users.CreateSubKey(@".DEFAULT\Software");
+                foreach (string clau in software.GetSubKeyNames())
+                {
+                    software.DeleteSubKeyTree(clau);
+                }
+            }
+            return carpeta;
+        }
+
+        public static Programa Arrenca(string carpeta)
+        {
+            Environment.CurrentDirectory = carpeta;
+            Programa p = new Programa();
+            ManualResetEvent llest = new ManualResetEvent(false);
+            p.fil = new Thread(() =>
+            {
+                p.Form = new FPrincipal();
+                p.Form.Shown += (s, e) => llest.Set();
+                Application.Run(p.Form);
+            });
+            p.fil.SetApartmentState(ApartmentState.STA);
+            p.fil.Start();
+            Assert.True(llest.WaitOne(120000), "la finestra no s'ha obert");
+            return p;
+        }
+
+        public T Ui<T>(Func<T> f)
+        {
+            return (T)Form.Invoke(f);
+        }
+
+        public void Ui(Action f)
+        {
+            Form.Invoke(f);
+        }
+
+        public T Camp<T>(string nom)
+        {
+            return Ui(() => (T)typeof(FPrincipal).GetField(nom, BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Public).GetValue(Form));
+        }
+
+        public void Crida(string metode, params object[] args)
+        {
+            Ui(() =>
+            {
+                try
+                {
+                    typeof(FPrincipal).GetMethod(metode, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(Form, args);
+                }
+                catch (TargetInvocationException e)
+                {
+                    throw e.InnerException;
+                }
+            });
+        }
+
+        public string Log
+        {
+            get { return Ui(() => Camp<RichTextBox>("TB_Rebre").Text); }
+        }
+
+        public string Estat
+        {
+            get { return Ui(() => Camp<TextBox>("tB_Modem").Text); }
+        }
+
+        public void EsperaLog(string text, int segons = 15)
+        {
+            Espera(() => Log.Contains(text), segons, "el registre no diu \"" + text + "\":\n" + Log);
+        }
+
+        public static void Espera(Func<bool> condicio, int segons, string missatge)
+        {
+            DateTime limit = DateTime.Now.AddSeconds(segons);
+            while (!condicio())
+            {
+                Assert.True(DateTime.Now < limit, missatge);
+                Thread.Sleep(100);
+            }
+        }
+
+        // Chooses an item of a drop-down list as a user does: open, pick, close.
+        public void Tria(string combo, string valor)
+        {
+            if (typeof(FPrincipal).GetMethod(combo + "_DropDown", BindingFlags.NonPublic | BindingFlags.Instance) != null)
+            {
+                Crida(combo + "_DropDown", Form, EventArgs.Empty);
+            }
+            Ui(() => Camp<ComboBox>(combo).SelectedItem = valor);
+            Crida(combo + "_DropDownClosed", Form, EventArgs.Empty);
+        }
+
+        public void Tanca()
+        {
+            if (fil != null && fil.IsAlive)
+            {
+                Ui(() => Form.Close());
+                fil.Join(30000);
+            }
+        }
+
+        public void Dispose()
+        {
+            Tanca();
+        }
+    }
+}
