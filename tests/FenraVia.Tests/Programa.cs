@@ -144,6 +144,11 @@ namespace FenraVia.Tests
         {
             if (fil != null && fil.IsAlive)
             {
+                // A call's threads still write to the window as they end: the window closes once
+                // they have.
+                Espera(() => Ui(() => Form.modemMode == FPrincipal.ModemModeType.comanda) && Camp<Thread>("th") == null
+                    && Camp<Thread>("th2") == null && Camp<Thread>("th3") == null && Camp<Thread>("thCom") == null, 30, "la trucada no acaba");
+                Thread.Sleep(500);
                 Ui(() => Form.Close());
                 fil.Join(30000);
             }

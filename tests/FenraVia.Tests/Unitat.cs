@@ -1,0 +1,66 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Text;
+
+namespace FenraVia.Tests
+{
+    /// <summary>The relay unit's stand-in (stubs/unitat), run in the program's working folder.</summary>
+    public sealed class Unitat : IDisposable
+    {
+        private readonly Process proces;
+        private readonly StringBuilder sortida = new StringBuilder();
+
+        public Unitat(string carpeta, string args)
+        {
+            ProcessStartInfo info = new ProcessStartInfo("mono", Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Unitat.exe") + " " + args)
+            {
+                UseShellExecute = false,
+                WorkingDirectory = carpeta,
+                RedirectStandardInput = true,
+                RedirectStandardOutput = true
+            };
+            proces = Process.Start(info);
+            proces.OutputDataReceived += (s, e) =>
+            {
+                lock (sortida)
+                {
+                    sortida.AppendLine(e.Data);
+                }
+            };
+            proces.BeginOutputReadLine();
+            Espera("preparado");
+        }
+
+        public string Sortida
+        {
+            get
+            {
+                lock (sortida)
+                {
+                    return sortida.ToString();
+                }
+            }
+        }
+
+        public void Espera(string text, int segons = 15)
+        {
+            Programa.Espera(() => Sortida.Contains(text), segons, "la unitat no diu \"" + text + "\":\n" + Sortida);
+        }
+
+        // A line on its standard input: an SMS to the unit.
+        public void Sms(string text)
+        {
+            proces.StandardInput.WriteLine(text);
+        }
+
+        public void Dispose()
+        {
+            proces.StandardInput.Close();
+            if (!proces.WaitForExit(5000))
+            {
+                proces.Kill();
+            }
+        }
+    }
+}
