@@ -2980,9 +2980,8 @@ namespace FenraVia
         //Bloc d'internet--------------------------------------
         private void bConnectar_Click(object sender, EventArgs e)
         {
-            // Each octet is checked for 0–255. The dot between octets is not escaped in the
-            // pattern, so any character is accepted there.
-            Regex valida = new Regex(@"^(([1-9]?[0-9]|1[0-9]{2}|2[0-4][0-9]|25[0-5]).){3}([1-9]?[0-9]|1[0-9]{2}|2[0-4][0-9]|25[0-5])$");
+            // Each octet is checked for 0–255.
+            Regex valida = new Regex(@"^(([1-9]?[0-9]|1[0-9]{2}|2[0-4][0-9]|25[0-5])\.){3}([1-9]?[0-9]|1[0-9]{2}|2[0-4][0-9]|25[0-5])$");
             if (!string.IsNullOrEmpty(TB_IPPublica.Text))
             {
                 if (!valida.IsMatch(TB_IPPublica.Text))
@@ -3170,7 +3169,6 @@ namespace FenraVia
             {
                 try
                 {
-                    this.SocketCra.Shutdown(SocketShutdown.Both);
                     this.SocketCra.Close();
                 }
                 catch
@@ -3242,10 +3240,10 @@ namespace FenraVia
                     if (inici >= 0)
                     {
                         int versiosiscom;
-                        // The version digit is the character 11 places after "TalvaZo Ver".
-                        // Example: "TalvaZo Ver 9:..." gives data[inici + 11] == '9'. A version
+                        // The version digit follows "TalvaZo Ver" and a space.
+                        // Example: "TalvaZo Ver 9:..." gives data[inici + 12] == '9'. A version
                         // of two digits is read as its first digit.
-                        int.TryParse(data[inici + 11].ToString(), out versiosiscom);
+                        int.TryParse(data[inici + 12].ToString(), out versiosiscom);
                         if (versiosiscom == versio)
                         {
                             inici = data.IndexOf(":");
@@ -3924,7 +3922,6 @@ namespace FenraVia
 
                 try
                 {
-                    SocketCra.Shutdown(SocketShutdown.Both);
                     SocketCra.Close();
                 }
                 catch
@@ -3934,7 +3931,6 @@ namespace FenraVia
 
                 try
                 {
-                    SocketTalvazo.Shutdown(SocketShutdown.Both);
                     SocketTalvazo.Close();
                 }
                 catch
@@ -4263,14 +4259,12 @@ namespace FenraVia
                 byteTest = Encoding.ASCII.GetBytes(strsiscom);
                 SocketTest = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp);
                 SocketTest.SendTimeout = 2000;
-                IPTest = new IPEndPoint(IPAddress.Parse(TB_IPPublica.Text), Convert.ToInt32(TB_PortPublic.Text));                
-                SocketTest.SendTo(byteTest, byteTest.Length, SocketFlags.None, IPTest);
-
-                // The receiving socket is bound only after the send. This relies on the router's
-                // delay before the datagram returns.
-                SocketTest = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp);                
+                // The socket is bound to the listening port before the send, so a datagram that
+                // comes straight back is not lost.
                 //Link to receive data
                 SocketTest.Bind(new IPEndPoint(IPAddress.Any, Convert.ToInt32(TB_PortPublic.Text)));                
+                IPTest = new IPEndPoint(IPAddress.Parse(TB_IPPublica.Text), Convert.ToInt32(TB_PortPublic.Text));                
+                SocketTest.SendTo(byteTest, byteTest.Length, SocketFlags.None, IPTest);
                 SocketTest.ReceiveTimeout = 5000;
                 IPTest = new IPEndPoint(IPAddress.Any, 0);
                 EndPointTest = IPTest;
@@ -4491,7 +4485,7 @@ namespace FenraVia
                         this.TC_GPRS.SelectedIndex = indexGPRS;
                         return;
                     }
-                    Regex valida = new Regex(@"^(([1-9]?[0-9]|1[0-9]{2}|2[0-4][0-9]|25[0-5]).){3}([1-9]?[0-9]|1[0-9]{2}|2[0-4][0-9]|25[0-5])$");
+                    Regex valida = new Regex(@"^(([1-9]?[0-9]|1[0-9]{2}|2[0-4][0-9]|25[0-5])\.){3}([1-9]?[0-9]|1[0-9]{2}|2[0-4][0-9]|25[0-5])$");
                     if (!string.IsNullOrEmpty(TB_IPPublica.Text))
                     {
                         if (!valida.IsMatch(TB_IPPublica.Text))

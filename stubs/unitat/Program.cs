@@ -1,5 +1,5 @@
 // Stand-in for the relay unit, a device this machine lacks, with a panel stand-in behind it that
-// sends back each chunk of data it gets; in "gprs" mode also for the alarm receiving centre.
+// sends back each chunk of data it gets, 100 ms later; in "gprs" mode also for the alarm receiving centre.
 //   mono Unitat.exe serie COMn [idle-seconds]
 //     offers the serial port COMn (a pseudo-terminal whose link COMn is made in the working folder)
 //   mono Unitat.exe gprs centre-port subscriber identifier centre-code access-code [idle-seconds] [delay-seconds]
@@ -64,6 +64,7 @@ namespace Unitat
                         return;
                     }
                     Log("<< dades " + BitConverter.ToString(b, 0, n));
+                    Thread.Sleep(100); // the panel's time to answer
                     byte[] resposta = new byte[n];
                     Array.Copy(b, resposta, n);
                     envia(resposta);
@@ -116,6 +117,7 @@ namespace Unitat
         // ATN (the second call of a double call) comes during the ring and does not drop the call.
         void Truca()
         {
+            Thread.Sleep(1000); // the unit dials the panel's line
             Envia("RING\r");
             Thread.Sleep(1000);
             lock (pany)

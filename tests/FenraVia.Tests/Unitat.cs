@@ -5,15 +5,18 @@ using System.Text;
 
 namespace FenraVia.Tests
 {
-    /// <summary>The relay unit's stand-in (stubs/unitat), run in the program's working folder.</summary>
+    /// <summary>
+    /// The relay unit's stand-in (stubs/unitat), or another stand-in of stubs/, run in the
+    /// program's working folder.
+    /// </summary>
     public sealed class Unitat : IDisposable
     {
         private readonly Process proces;
         private readonly StringBuilder sortida = new StringBuilder();
 
-        public Unitat(string carpeta, string args)
+        public Unitat(string carpeta, string args, string exe = "Unitat.exe")
         {
-            ProcessStartInfo info = new ProcessStartInfo("mono", Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Unitat.exe") + " " + args)
+            ProcessStartInfo info = new ProcessStartInfo("mono", Path.Combine(AppDomain.CurrentDomain.BaseDirectory, exe) + " " + args)
             {
                 UseShellExecute = false,
                 WorkingDirectory = carpeta,
