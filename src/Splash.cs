@@ -28,21 +28,29 @@ namespace FenraVia
         protected override void OnShown(EventArgs e)
         {
             base.OnShown(e);
-            // The loop runs here, so the Thread.Abort that FPrincipal calls on this thread goes
-            // through the finally too and the window closes.
+            // The loop runs here, so the Thread.Abort that FPrincipal calls on this thread once the
+            // text is empty ends up here, and the window closes as it does without it. The window's
+            // own work runs in a finally block, which an abort does not cut short.
             try
             {
                 while (FPrincipal.texte_splash != "")
                 {
-                    L_texte.Text = FPrincipal.texte_splash;
-                    Application.DoEvents();
+                    try
+                    {
+                    }
+                    finally
+                    {
+                        L_texte.Text = FPrincipal.texte_splash;
+                        Application.DoEvents();
+                    }
                     Thread.Sleep(50);
                 }
             }
-            finally
+            catch (ThreadAbortException)
             {
-                this.Close();
+                Thread.ResetAbort();
             }
+            this.Close();
         }
     }
 }

@@ -294,5 +294,98 @@ namespace FenraVia.Tests
                 }
             }
         }
+    
+        // A GPRS call to a panel of the given type, up and ready for data, ended by "+++" after
+        // the checks.
+        private static void TrucadaGprs(string central, Action<Programa, Programari, Unitat> comprova)
+        {
+            string carpeta = Programa.NovaCarpeta();
+            using (Unitat unitat = UnitatGprs(carpeta))
+            {
+                Programari soft;
+                using (Programa p = Prepara(carpeta, central, out soft))
+                using (soft)
+                {
+                    Connecta(p);
+                    EsperaUnitat(p);
+                    Truca(p, soft);
+                    comprova(p, soft, unitat);
+                    Thread.Sleep(1200);
+                    soft.Envia("+++");
+                    soft.Espera("\r\nOK\r\n");
+                }
+            }
+        }
+
+        private static int Vegades(string text, string tros)
+        {
+            return text.Split(new[] { tros }, StringSplitOptions.None).Length - 1;
+        }
+
+        [Fact]
+        public void Napco_RetéLaTrama_FinsQueElProgramariLaDemana()
+        {
+            TrucadaGprs("Napco", (p, soft, unitat) =>
+            {
+                soft.Envia("\u0001\u0002");
+                Thread.Sleep(1000);
+                Assert.DoesNotContain("<< dades", unitat.Sortida);
+                Thread.Sleep(1200);
+                soft.Envia("+++");
+                soft.Espera("\r\nOK\r\n");
+                soft.Envia("ATS7=30A\r");
+                unitat.Espera("<< dades 01-02");
+                soft.Espera("\u0001\u0002");
+            });
+        }
+
+        [Fact]
+        public void Paradox_NoTornaAEnviarLaTramaRepetida()
+        {
+            TrucadaGprs("Paradox", (p, soft, unitat) =>
+            {
+                for (int i = 0; i < 3; i++)
+                {
+                    soft.Envia("\u0001\u0002");
+                    Thread.Sleep(500);
+                }
+                Thread.Sleep(500);
+                Assert.Equal(2, Vegades(unitat.Sortida, "<< dades 01-02"));
+            });
+        }
+
+        [Fact]
+        public void Bosch_SaltaElTrosQueSegueixUnaTramaEnviada()
+        {
+            TrucadaGprs("Bosch", (p, soft, unitat) =>
+            {
+                soft.Envia("\u0001");
+                Thread.Sleep(30);
+                soft.Envia("\u0002");
+                soft.Espera("\u0001");
+                Thread.Sleep(300);
+                soft.Envia("\u0003");
+                soft.Espera("\u0003");
+                Assert.Contains("<< dades 01", unitat.Sortida);
+                Assert.DoesNotContain("<< dades 02", unitat.Sortida);
+                Assert.Equal("\u0001\u0003", soft.Rebut);
+            });
+        }
+
+        [Fact]
+        public void AdemcoVista_PassaLaTramaEn1003_IRespon1034()
+        {
+            TrucadaGprs("Ademco Vista", (p, soft, unitat) =>
+            {
+                soft.Espera("\u0010\u0034");
+                soft.Buida();
+                soft.Envia("\u0005\u0006");
+                unitat.Espera("<< dades 05-06");
+                Thread.Sleep(500);
+                Assert.Equal("", soft.Rebut);
+                soft.Envia("\u0007\u0010\u0003");
+                Assert.Equal("\u0007\u0010\u0003\u0010\u0034", soft.Espera("\u0003\u0010\u0034"));
+            });
+        }
     }
 }

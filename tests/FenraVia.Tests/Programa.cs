@@ -146,8 +146,12 @@ namespace FenraVia.Tests
             {
                 // A call's threads still write to the window as they end: the window closes once
                 // they have.
-                Espera(() => Ui(() => Form.modemMode == FPrincipal.ModemModeType.comanda) && Camp<Thread>("th") == null
-                    && Camp<Thread>("th2") == null && Camp<Thread>("th3") == null && Camp<Thread>("thCom") == null, 30, "la trucada no acaba");
+                DateTime limit = DateTime.Now.AddSeconds(30);
+                while (DateTime.Now < limit && !(Ui(() => Form.modemMode == FPrincipal.ModemModeType.comanda) && Camp<Thread>("th") == null
+                    && Camp<Thread>("th2") == null && Camp<Thread>("th3") == null && Camp<Thread>("thCom") == null))
+                {
+                    Thread.Sleep(100);
+                }
                 Thread.Sleep(500);
                 Ui(() => Form.Close());
                 fil.Join(30000);

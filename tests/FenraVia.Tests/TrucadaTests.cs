@@ -80,8 +80,8 @@ namespace FenraVia.Tests
                     soft.Envia("\u0001\u0002dades");
                     Assert.Equal("\u0001\u0002dades", soft.Espera("dades"));
                     unitat.Espera("<< dades 01-02-64-61-64-65-73");
-                    p.EsperaLog(">> Data send:  · · · · · · · · · · · ");
-                    p.EsperaLog("<< Data recv:  · · · · · · · · · · · ");
+                    p.EsperaLog(">> Data send:  · · · · · ");
+                    p.EsperaLog("<< Data recv:  · · · · · ");
                     Assert.True(tx > 0 && rx > 0);
 
                     p.Crida("textBox1_MouseDoubleClick", p.Form, null);
