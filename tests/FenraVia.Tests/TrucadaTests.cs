@@ -23,6 +23,26 @@ namespace FenraVia.Tests
             return p;
         }
 
+        // A call's setting: the unit on COM2, the software on COM1 and the program in the given
+        // mode, with a panel file of the test's own if it gives one.
+        private static void AmbUnitat(string mode, string unitat, string centrals, Action<Programa, Programari, Unitat> prova)
+        {
+            string carpeta = Programa.NovaCarpeta();
+            if (centrals != null)
+            {
+                File.WriteAllText(Path.Combine(carpeta, "Centrals34.ctr"), centrals);
+            }
+            using (Unitat u = new Unitat(carpeta, "serie COM2" + unitat))
+            {
+                Programari soft;
+                using (Programa p = Prepara(carpeta, mode, out soft))
+                using (soft)
+                {
+                    prova(p, soft, u);
+                }
+            }
+        }
+
         [Fact]
         public void PortDeLaUnitatIModes_EsDesenIEsLlegeixenEnTornarAArrencar()
         {
@@ -57,183 +77,146 @@ namespace FenraVia.Tests
         [Fact]
         public void TrucadaLocal_PortaLesDadesIAcabaAmbLEscapament()
         {
-            string carpeta = Programa.NovaCarpeta();
-            using (Unitat unitat = new Unitat(carpeta, "serie COM2"))
+            AmbUnitat("RB_Com", "", null, (p, soft, unitat) =>
             {
-                Programari soft;
-                using (Programa p = Prepara(carpeta, "RB_Com", out soft))
-                using (soft)
+                int tx = 0, rx = 0;
+                p.Ui(() =>
                 {
-                    int tx = 0, rx = 0;
-                    p.Ui(() =>
-                    {
-                        p.Camp<TextBox>("tB_TX").BackColorChanged += (s, e) => { if (((TextBox)s).BackColor == Color.Lime) tx++; };
-                        p.Camp<TextBox>("tB_RX").BackColorChanged += (s, e) => { if (((TextBox)s).BackColor == Color.Red) rx++; };
-                    });
-                    soft.Envia("ATD123\r");
-                    soft.Espera("\r\nCONNECT\r\n");
-                    unitat.Espera("<< ATD123");
-                    p.EsperaLog("Se ha establecido la comunicación con la Central");
-                    Assert.Equal("CONECTADO", p.Estat);
+                    p.Camp<TextBox>("tB_TX").BackColorChanged += (s, e) => { if (((TextBox)s).BackColor == Color.Lime) tx++; };
+                    p.Camp<TextBox>("tB_RX").BackColorChanged += (s, e) => { if (((TextBox)s).BackColor == Color.Red) rx++; };
+                });
+                soft.Envia("ATD123\r");
+                soft.Espera("\r\nCONNECT\r\n");
+                unitat.Espera("<< ATD123");
+                p.EsperaLog("Se ha establecido la comunicación con la Central");
+                Assert.Equal("CONECTADO", p.Estat);
 
-                    soft.Buida();
-                    soft.Envia("\u0001\u0002dades");
-                    Assert.Equal("\u0001\u0002dades", soft.Espera("dades"));
-                    unitat.Espera("<< dades 01-02-64-61-64-65-73");
-                    p.EsperaLog(">> Data send:  · · · · · ");
-                    p.EsperaLog("<< Data recv:  · · · · · ");
-                    Assert.True(tx > 0 && rx > 0);
+                soft.Buida();
+                soft.Envia("\u0001\u0002dades");
+                Assert.Equal("\u0001\u0002dades", soft.Espera("dades"));
+                unitat.Espera("<< dades 01-02-64-61-64-65-73");
+                p.EsperaLog(">> Data send:  · · · · · ");
+                p.EsperaLog("<< Data recv:  · · · · · ");
+                Assert.True(tx > 0 && rx > 0);
 
-                    p.Crida("textBox1_MouseDoubleClick", p.Form, null);
-                    soft.Envia("");
-                    p.EsperaLog(">> Data send: 03");
-                    p.EsperaLog("<< Data recv: 03");
+                p.Crida("textBox1_MouseDoubleClick", p.Form, null);
+                soft.Envia("");
+                p.EsperaLog(">> Data send: 03");
+                p.EsperaLog("<< Data recv: 03");
 
-                    Thread.Sleep(1200);
-                    soft.Buida();
-                    soft.Envia("+++");
-                    soft.Espera("\r\nOK\r\n");
-                    Programa.Espera(() => p.Estat == "Desconectado", 10, p.Estat);
-                    unitat.Espera("<< ATH0");
-                }
-            }
+                Thread.Sleep(1200);
+                soft.Buida();
+                soft.Envia("+++");
+                soft.Espera("\r\nOK\r\n");
+                Programa.Espera(() => p.Estat == "Desconectado", 10, p.Estat);
+                unitat.Espera("<< ATH0");
+            });
         }
 
         [Fact]
         public void TrucadaLocal_ElNoCarrierDeLaUnitatLAcaba_ISensePortDeLaUnitatNoHiHaTo()
         {
-            string carpeta = Programa.NovaCarpeta();
-            using (Unitat unitat = new Unitat(carpeta, "serie COM2 3"))
+            AmbUnitat("RB_Com", " 3", null, (p, soft, unitat) =>
             {
-                Programari soft;
-                using (Programa p = Prepara(carpeta, "RB_Com", out soft))
-                using (soft)
-                {
-                    soft.Envia("ATD123\r");
-                    soft.Espera("\r\nCONNECT\r\n");
-                    unitat.Espera(">> NO CARRIER");
-                    p.EsperaLog("Ha finalizado la comunicación con la Central");
-                    Programa.Espera(() => p.Estat == "Desconectado", 10, p.Estat);
+                soft.Envia("ATD123\r");
+                soft.Espera("\r\nCONNECT\r\n");
+                unitat.Espera(">> NO CARRIER");
+                p.EsperaLog("Ha finalizado la comunicación con la Central");
+                Programa.Espera(() => p.Estat == "Desconectado", 10, p.Estat);
 
-                    p.Tria("CB_Com", null);
-                    soft.Buida();
-                    soft.Envia("ATD123\r");
-                    soft.Espera("\r\nNO_DIALTONE\r\n");
-                    p.EsperaLog("en el puerto RS232");
-                }
-            }
+                p.Tria("CB_Com", null);
+                soft.Buida();
+                soft.Envia("ATD123\r");
+                soft.Espera("\r\nNO_DIALTONE\r\n");
+                p.EsperaLog("en el puerto RS232");
+            });
         }
 
         [Fact]
         public void TrucadaRemota_EnviaLaConfiguracioDeLaCentral_IPenjaAmbScStra()
         {
-            string carpeta = Programa.NovaCarpeta();
-            File.WriteAllText(Path.Combine(carpeta, "Centrals34.ctr"), "Ademco Vista\nBosch,12,34\n");
-            using (Unitat unitat = new Unitat(carpeta, "serie COM2"))
+            AmbUnitat("RB_Remot", "", "Ademco Vista\nBosch,12,34\n", (p, soft, unitat) =>
             {
-                Programari soft;
-                using (Programa p = Prepara(carpeta, "RB_Remot", out soft))
-                using (soft)
-                {
-                    p.Tria("CB_tipusPanel", "Bosch");
-                    soft.Envia("ATD123\r");
-                    soft.Espera("\r\nCONNECT\r\n");
-                    unitat.Espera("<< sc+Stra");
-                    unitat.Espera("<< BidiCentral");
-                    unitat.Espera("<< sc+cfg:#112#234");
-                    unitat.Espera(">> CONNECC");
-                    soft.Buida();
-                    soft.Envia("remota");
-                    soft.Espera("remota");
+                p.Tria("CB_tipusPanel", "Bosch");
+                soft.Envia("ATD123\r");
+                soft.Espera("\r\nCONNECT\r\n");
+                unitat.Espera("<< sc+Stra");
+                unitat.Espera("<< BidiCentral");
+                unitat.Espera("<< sc+cfg:#112#234");
+                unitat.Espera(">> CONNECC");
+                soft.Buida();
+                soft.Envia("remota");
+                soft.Espera("remota");
 
-                    Thread.Sleep(1200);
-                    soft.Envia("+++");
-                    Programa.Espera(() => p.Estat == "Desconectado", 10, p.Estat);
-                    Programa.Espera(() => unitat.Sortida.LastIndexOf("<< sc+Stra") > unitat.Sortida.IndexOf(">> CONNECC"), 10, unitat.Sortida);
-                    unitat.Espera("<< ATH0");
-                }
-            }
+                Thread.Sleep(1200);
+                soft.Envia("+++");
+                Programa.Espera(() => p.Estat == "Desconectado", 10, p.Estat);
+                Programa.Espera(() => unitat.Sortida.LastIndexOf("<< sc+Stra") > unitat.Sortida.IndexOf(">> CONNECC"), 10, unitat.Sortida);
+                unitat.Espera("<< ATH0");
+            });
         }
 
         [Fact]
         public void DobleTrucada_EsperaLaSegona_IElResetPenja()
         {
-            string carpeta = Programa.NovaCarpeta();
-            using (Unitat unitat = new Unitat(carpeta, "serie COM2"))
+            AmbUnitat("RB_Com", "", null, (p, soft, unitat) =>
             {
-                Programari soft;
-                using (Programa p = Prepara(carpeta, "RB_Com", out soft))
-                using (soft)
-                {
-                    p.Ui(() => p.Camp<CheckBox>("cB_DobleTrucada").Checked = true);
-                    soft.Envia("ATD123\r");
-                    p.EsperaLog("Esperando la segunda llamada");
-                    unitat.Espera("<< ATN");
-                    soft.Espera("\r\nCONNECT\r\n");
+                p.Ui(() => p.Camp<CheckBox>("cB_DobleTrucada").Checked = true);
+                soft.Envia("ATD123\r");
+                p.EsperaLog("Esperando la segunda llamada");
+                unitat.Espera("<< ATN");
+                soft.Espera("\r\nCONNECT\r\n");
 
-                    p.Crida("bReset_Click", p.Form, EventArgs.Empty);
-                    unitat.Espera("<< ATH0");
-                    Programa.Espera(() => p.Estat == "Desconectado", 10, p.Estat);
-                }
-            }
+                p.Crida("bReset_Click", p.Form, EventArgs.Empty);
+                unitat.Espera("<< ATH0");
+                Programa.Espera(() => p.Estat == "Desconectado", 10, p.Estat);
+            });
         }
     
         [Fact]
         public void Escapament_ElsMesRetingutsEsTornenSiSonDades_IATHPenja()
         {
-            string carpeta = Programa.NovaCarpeta();
-            using (Unitat unitat = new Unitat(carpeta, "serie COM2"))
+            AmbUnitat("RB_Com", "", null, (p, soft, unitat) =>
             {
-                Programari soft;
-                using (Programa p = Prepara(carpeta, "RB_Com", out soft))
-                using (soft)
-                {
-                    soft.Envia("ATD123\r");
-                    soft.Espera("\r\nCONNECT\r\n");
-                    Thread.Sleep(1200);
-                    soft.Buida();
-                    soft.Envia("++");
-                    Thread.Sleep(300);
-                    soft.Envia("x");
-                    Assert.Equal("++x", soft.Espera("x"));
+                soft.Envia("ATD123\r");
+                soft.Espera("\r\nCONNECT\r\n");
+                Thread.Sleep(1200);
+                soft.Buida();
+                soft.Envia("++");
+                Thread.Sleep(300);
+                soft.Envia("x");
+                Assert.Equal("++x", soft.Espera("x"));
 
-                    Thread.Sleep(1200);
-                    soft.Buida();
-                    soft.Envia("ATH");
-                    soft.Espera("\r\nOK\r\n");
-                    Programa.Espera(() => p.Estat == "Desconectado", 10, p.Estat);
-                    unitat.Espera("<< ATH0");
-                }
-            }
+                Thread.Sleep(1200);
+                soft.Buida();
+                soft.Envia("ATH");
+                soft.Espera("\r\nOK\r\n");
+                Programa.Espera(() => p.Estat == "Desconectado", 10, p.Estat);
+                unitat.Espera("<< ATH0");
+            });
         }
 
         [Fact]
         public void AdemcoVista_PassaLaTramaEn1003_IRespon1034()
         {
-            string carpeta = Programa.NovaCarpeta();
-            using (new Unitat(carpeta, "serie COM2"))
+            AmbUnitat("RB_Com", "", null, (p, soft, unitat) =>
             {
-                Programari soft;
-                using (Programa p = Prepara(carpeta, "RB_Com", out soft))
-                using (soft)
-                {
-                    p.Tria("CB_tipusPanel", "Ademco Vista");
-                    soft.Envia("ATD123\r");
-                    soft.Espera("\r\nCONNECT\r\n");
-                    soft.Buida();
-                    soft.Espera("\u0010\u0034");
+                p.Tria("CB_tipusPanel", "Ademco Vista");
+                soft.Envia("ATD123\r");
+                soft.Espera("\r\nCONNECT\r\n");
+                soft.Buida();
+                soft.Espera("\u0010\u0034");
 
-                    soft.Buida();
-                    soft.Envia("\u0005\u0006");
-                    Thread.Sleep(1000);
-                    Assert.Equal("", soft.Rebut);
-                    soft.Envia("\u0010\u0003");
-                    Assert.Equal("\u0005\u0006\u0010\u0003\u0010\u0034", soft.Espera("\u0003\u0010\u0034"));
-                    Thread.Sleep(1200);
-                    soft.Envia("+++");
-                    Programa.Espera(() => p.Estat == "Desconectado", 10, p.Estat);
-                }
-            }
+                soft.Buida();
+                soft.Envia("\u0005\u0006");
+                Thread.Sleep(1000);
+                Assert.Equal("", soft.Rebut);
+                soft.Envia("\u0010\u0003");
+                Assert.Equal("\u0005\u0006\u0010\u0003\u0010\u0034", soft.Espera("\u0003\u0010\u0034"));
+                Thread.Sleep(1200);
+                soft.Envia("+++");
+                Programa.Espera(() => p.Estat == "Desconectado", 10, p.Estat);
+            });
         }
 
         [Fact]
