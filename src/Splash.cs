@@ -50,7 +50,10 @@ namespace FenraVia
             {
                 Thread.ResetAbort();
             }
-            this.Close();
+            finally
+            {
+                this.Close();
+            }
         }
     }
 }
