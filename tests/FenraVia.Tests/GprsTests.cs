@@ -68,61 +68,49 @@ namespace FenraVia.Tests
         [Fact]
         public void Connectar_LaUnitatEsConnecta_ILaTrucadaGalaxyPortaDadesFinsAlEscapament()
         {
-            string carpeta = Programa.NovaCarpeta();
-            using (Unitat unitat = UnitatGprs(carpeta))
+            AmbUnitat("Galaxy", "", (p, soft, unitat) =>
             {
-                Programari soft;
-                using (Programa p = Prepara(carpeta, "Galaxy", out soft))
-                using (soft)
-                {
-                    soft.Envia("ATD5551234\r");
-                    p.EsperaLog("Antes de llamar debe establecerse la conexión GPRS/ADSL");
+                soft.Envia("ATD5551234\r");
+                p.EsperaLog("Antes de llamar debe establecerse la conexión GPRS/ADSL");
 
-                    Connecta(p);
-                    p.EsperaLog("Esperando la conexión del");
-                    unitat.Espera("centro >> OK,60");
-                    EsperaUnitat(p);
-                    unitat.Espera("<< BidiCentral");
-                    unitat.Espera("<< sc+cfg:");
-                    Programa.Espera(() => p.Ui(() => p.Camp<Button>("bConnectar").Text).StartsWith("Conectar el programa bidi antes de"), 5, "sense compte enrere");
+                Connecta(p);
+                p.EsperaLog("Esperando la conexión del");
+                unitat.Espera("centro >> OK,60");
+                EsperaUnitat(p);
+                unitat.Espera("<< BidiCentral");
+                unitat.Espera("<< sc+cfg:");
+                Programa.Espera(() => p.Ui(() => p.Camp<Button>("bConnectar").Text).StartsWith("Conectar el programa bidi antes de"), 5, "sense compte enrere");
 
-                    soft.Envia("ATD123\r");
-                    p.EsperaLog("El número al que llama: 123 es distinto al identificador");
+                soft.Envia("ATD123\r");
+                p.EsperaLog("El número al que llama: 123 es distinto al identificador");
 
-                    soft.Envia("ATV1\r");
-                    Truca(p, soft, "\r\nCONNECT_1200\r\n");
-                    unitat.Espera("<< ATD5551234");
-                    soft.Envia("hola");
-                    Assert.Equal("hola", soft.Espera("hola"));
-                    p.EsperaLog(">> Data send:");
-                    p.EsperaLog("<< Data recv:");
+                soft.Envia("ATV1\r");
+                Truca(p, soft, "\r\nCONNECT_1200\r\n");
+                unitat.Espera("<< ATD5551234");
+                soft.Envia("hola");
+                Assert.Equal("hola", soft.Espera("hola"));
+                p.EsperaLog(">> Data send:");
+                p.EsperaLog("<< Data recv:");
 
-                    Thread.Sleep(1200);
-                    soft.Envia("+++");
-                    soft.Espera("\r\nOK\r\n");
-                    p.EsperaLog("Ha finalizado la conexión GPRS/ADSL");
-                }
-            }
+                Thread.Sleep(1200);
+                soft.Envia("+++");
+                soft.Espera("\r\nOK\r\n");
+                p.EsperaLog("Ha finalizado la conexión GPRS/ADSL");
+            });
         }
 
         [Fact]
         public void Trucada_ElNoCarrierDeLaUnitatLAcaba()
         {
-            string carpeta = Programa.NovaCarpeta();
-            using (Unitat unitat = UnitatGprs(carpeta, mes: "3"))
+            AmbUnitat("Bosch", "3", (p, soft, unitat) =>
             {
-                Programari soft;
-                using (Programa p = Prepara(carpeta, "Bosch", out soft))
-                using (soft)
-                {
-                    Connecta(p);
-                    EsperaUnitat(p);
-                    Truca(p, soft);
-                    unitat.Espera(">> NO CARRIER");
-                    soft.Espera("\r\nNO_CARRIER\r\n");
-                    p.EsperaLog("Ha finalizado la comunicación con la Central");
-                }
-            }
+                Connecta(p);
+                EsperaUnitat(p);
+                Truca(p, soft);
+                unitat.Espera(">> NO CARRIER");
+                soft.Espera("\r\nNO_CARRIER\r\n");
+                p.EsperaLog("Ha finalizado la comunicación con la Central");
+            });
         }
 
         [Fact]
@@ -193,33 +181,27 @@ namespace FenraVia.Tests
         [Fact]
         public void Sms_ComprovaElsCamps_IMostraElTextQueConnectaLaUnitat()
         {
-            string carpeta = Programa.NovaCarpeta();
-            using (Unitat unitat = UnitatGprs(carpeta))
+            AmbUnitat("Bosch", "", (p, soft, unitat) =>
             {
-                Programari soft;
-                using (Programa p = Prepara(carpeta, "Bosch", out soft))
-                using (soft)
-                {
-                    p.Ui(() => p.Camp<TextBox>("TB_CodiAccesGPRS").Text = "");
-                    p.Ui(() => p.Camp<TabControl>("TC_GPRS").SelectedIndex = 1);
-                    p.EsperaLog("No se puede enviar un SMS: El código de acceso no puede estar vacío");
-                    Assert.Equal(0, p.Ui(() => p.Camp<TabControl>("TC_GPRS").SelectedIndex));
-                    p.Ui(() => { p.Camp<TextBox>("TB_CodiAccesGPRS").Text = "1234"; p.Camp<TextBox>("TB_PortPublic").Text = ""; });
-                    p.Ui(() => p.Camp<TabControl>("TC_GPRS").SelectedIndex = 1);
-                    p.EsperaLog("No se puede enviar un SMS: Compruebe que el puerto de escucha sea correcto");
-                    p.Ui(() => p.Camp<TextBox>("TB_PortPublic").Text = PortEscolta.ToString());
+                p.Ui(() => p.Camp<TextBox>("TB_CodiAccesGPRS").Text = "");
+                p.Ui(() => p.Camp<TabControl>("TC_GPRS").SelectedIndex = 1);
+                p.EsperaLog("No se puede enviar un SMS: El código de acceso no puede estar vacío");
+                Assert.Equal(0, p.Ui(() => p.Camp<TabControl>("TC_GPRS").SelectedIndex));
+                p.Ui(() => { p.Camp<TextBox>("TB_CodiAccesGPRS").Text = "1234"; p.Camp<TextBox>("TB_PortPublic").Text = ""; });
+                p.Ui(() => p.Camp<TabControl>("TC_GPRS").SelectedIndex = 1);
+                p.EsperaLog("No se puede enviar un SMS: Compruebe que el puerto de escucha sea correcto");
+                p.Ui(() => p.Camp<TextBox>("TB_PortPublic").Text = PortEscolta.ToString());
 
-                    p.Ui(() => p.Camp<TabControl>("TC_GPRS").SelectedIndex = 1);
-                    string sms = p.Ui(() => p.Camp<TextBox>("TB_SMS").Text);
-                    Assert.Equal("*1234*ipbidi=\"127.0.0.1\"," + PortEscolta, sms);
-                    unitat.Sms(sms);
-                    EsperaUnitat(p);
-                    Truca(p, soft);
-                    Thread.Sleep(1200);
-                    soft.Envia("+++");
-                    p.EsperaLog("Ha finalizado la conexión GPRS/ADSL");
-                }
-            }
+                p.Ui(() => p.Camp<TabControl>("TC_GPRS").SelectedIndex = 1);
+                string sms = p.Ui(() => p.Camp<TextBox>("TB_SMS").Text);
+                Assert.Equal("*1234*ipbidi=\"127.0.0.1\"," + PortEscolta, sms);
+                unitat.Sms(sms);
+                EsperaUnitat(p);
+                Truca(p, soft);
+                Thread.Sleep(1200);
+                soft.Envia("+++");
+                p.EsperaLog("Ha finalizado la conexión GPRS/ADSL");
+            });
         }
 
         [Fact]
@@ -295,26 +277,36 @@ namespace FenraVia.Tests
             }
         }
     
-        // A GPRS call to a panel of the given type, up and ready for data, ended by "+++" after
-        // the checks.
-        private static void TrucadaGprs(string central, Action<Programa, Programari, Unitat> comprova)
+        // The unit (with more arguments, if given), the program with the panel type and the
+        // software on COM1.
+        private static void AmbUnitat(string central, string mes, Action<Programa, Programari, Unitat> prova)
         {
             string carpeta = Programa.NovaCarpeta();
-            using (Unitat unitat = UnitatGprs(carpeta))
+            using (Unitat unitat = UnitatGprs(carpeta, mes: mes))
             {
                 Programari soft;
                 using (Programa p = Prepara(carpeta, central, out soft))
                 using (soft)
                 {
-                    Connecta(p);
-                    EsperaUnitat(p);
-                    Truca(p, soft);
-                    comprova(p, soft, unitat);
-                    Thread.Sleep(1200);
-                    soft.Envia("+++");
-                    soft.Espera("\r\nOK\r\n");
+                    prova(p, soft, unitat);
                 }
             }
+        }
+
+        // A GPRS call to a panel of the given type, up and ready for data, ended by "+++" after
+        // the checks.
+        private static void TrucadaGprs(string central, Action<Programa, Programari, Unitat> comprova)
+        {
+            AmbUnitat(central, "", (p, soft, unitat) =>
+            {
+                Connecta(p);
+                EsperaUnitat(p);
+                Truca(p, soft);
+                comprova(p, soft, unitat);
+                Thread.Sleep(1200);
+                soft.Envia("+++");
+                soft.Espera("\r\nOK\r\n");
+            });
         }
 
         private static int Vegades(string text, string tros)
