@@ -33,6 +33,7 @@ namespace System.IO.Ports
         private volatile int fd = -1;
         private readonly Queue<byte> rebuts = new Queue<byte>();
         private readonly AutoResetEvent arribat = new AutoResetEvent(false);
+        private readonly object escriptura = new object();
         private Thread lector;
 
         public SerialPort()
@@ -89,12 +90,18 @@ namespace System.IO.Ports
 
         public void Close()
         {
-            int f = fd;
+            // Taken under the writers' lock, so that no write goes to the number once it is closed
+            // and perhaps given to another file.
+            int f;
+            lock (escriptura)
+            {
+                f = fd;
+                fd = -1;
+            }
             if (f < 0)
             {
                 return;
             }
-            fd = -1;
             if (lector != Thread.CurrentThread)
             {
                 lector.Join();
@@ -217,21 +224,23 @@ namespace System.IO.Ports
 
         public void Write(byte[] buffer, int offset, int count)
         {
-            int f = fd;
-            if (f < 0)
-            {
-                throw new InvalidOperationException("El puerto está cerrado");
-            }
             byte[] b = new byte[count];
             Array.Copy(buffer, offset, b, 0, count);
-            while (b.Length > 0)
+            lock (escriptura)
             {
-                long n = (long)write(f, b, (IntPtr)b.Length);
-                if (n < 0)
+                if (fd < 0)
                 {
-                    throw new IOException("Error de escritura en " + PortName + ": " + Marshal.GetLastWin32Error());
+                    throw new InvalidOperationException("El puerto está cerrado");
                 }
-                b = b.Skip((int)n).ToArray();
+                while (b.Length > 0)
+                {
+                    long n = (long)write(fd, b, (IntPtr)b.Length);
+                    if (n < 0)
+                    {
+                        throw new IOException("Error de escritura en " + PortName + ": " + Marshal.GetLastWin32Error());
+                    }
+                    b = b.Skip((int)n).ToArray();
+                }
             }
         }
     }

@@ -51,9 +51,11 @@ namespace FenraVia.Tests
             p.Crida("bConnectar_Click", p.Form, EventArgs.Empty);
         }
 
+        // The program logs the unit's connection before it takes it as connected.
         private static void EsperaUnitat(Programa p)
         {
             p.EsperaLog("ahora debe conectarse el programa bidi");
+            Programa.Espera(() => p.Camp<object>("EstatGPRS").ToString() == "Connectat", 5, () => "la unitat no consta connectada");
         }
 
         // ATD with the identifier: RING and CONNECT reach the software.
@@ -79,7 +81,7 @@ namespace FenraVia.Tests
                 EsperaUnitat(p);
                 unitat.Espera("<< BidiCentral");
                 unitat.Espera("<< sc+cfg:");
-                Programa.Espera(() => p.Ui(() => p.Camp<Button>("bConnectar").Text).StartsWith("Conectar el programa bidi antes de"), 5, "sense compte enrere");
+                Programa.Espera(() => p.Ui(() => p.Camp<Button>("bConnectar").Text).StartsWith("Conectar el programa bidi antes de"), 5, () => "sense compte enrere");
 
                 soft.Envia("ATD123\r");
                 p.EsperaLog("El número al que llama: 123 es distinto al identificador");

@@ -116,15 +116,19 @@ namespace FenraVia.Tests
 
         public void EsperaLog(string text, int segons = 15)
         {
-            Espera(() => Log.Contains(text), segons, "el registre no diu \"" + text + "\":\n" + Log);
+            Espera(() => Log.Contains(text), segons, () => "el registre no diu \"" + text + "\":\n" + Log);
         }
 
-        public static void Espera(Func<bool> condicio, int segons, string missatge)
+        // The message is made when the wait fails, from what has arrived by then.
+        public static void Espera(Func<bool> condicio, int segons, Func<string> missatge)
         {
             DateTime limit = DateTime.Now.AddSeconds(segons);
             while (!condicio())
             {
-                Assert.True(DateTime.Now < limit, missatge);
+                if (DateTime.Now >= limit)
+                {
+                    Assert.Fail(missatge());
+                }
                 Thread.Sleep(100);
             }
         }

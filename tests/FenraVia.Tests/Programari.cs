@@ -39,6 +39,12 @@ namespace FenraVia.Tests
             catch (Exception)
             {
             }
+            finally
+            {
+                // Closed here and not in Dispose: Mono restarts a read that a signal interrupts on
+                // the same descriptor number, which a close during the read hands to another file.
+                entrada.Dispose();
+            }
         }
 
         public void Envia(string text)
@@ -74,13 +80,12 @@ namespace FenraVia.Tests
         // Waits for the text among what has arrived, and returns all that has arrived.
         public string Espera(string text, int segons = 10)
         {
-            Programa.Espera(() => Rebut.Contains(text), segons, "no ha arribat \"" + text + "\", sinó: \"" + Rebut + "\"");
+            Programa.Espera(() => Rebut.Contains(text), segons, () => "no ha arribat \"" + text + "\", sinó: \"" + Rebut + "\"");
             return Rebut;
         }
 
         public void Dispose()
         {
-            entrada.Dispose();
             sortida.Dispose();
         }
     }

@@ -108,7 +108,7 @@ namespace FenraVia.Tests
                 soft.Buida();
                 soft.Envia("+++");
                 soft.Espera("\r\nOK\r\n");
-                Programa.Espera(() => p.Estat == "Desconectado", 10, p.Estat);
+                Programa.Espera(() => p.Estat == "Desconectado", 10, () => p.Estat);
                 unitat.Espera("<< ATH0");
             });
         }
@@ -122,7 +122,7 @@ namespace FenraVia.Tests
                 soft.Espera("\r\nCONNECT\r\n");
                 unitat.Espera(">> NO CARRIER");
                 p.EsperaLog("Ha finalizado la comunicación con la Central");
-                Programa.Espera(() => p.Estat == "Desconectado", 10, p.Estat);
+                Programa.Espera(() => p.Estat == "Desconectado", 10, () => p.Estat);
 
                 p.Tria("CB_Com", null);
                 soft.Buida();
@@ -150,8 +150,8 @@ namespace FenraVia.Tests
 
                 Thread.Sleep(1200);
                 soft.Envia("+++");
-                Programa.Espera(() => p.Estat == "Desconectado", 10, p.Estat);
-                Programa.Espera(() => unitat.Sortida.LastIndexOf("<< sc+Stra") > unitat.Sortida.IndexOf(">> CONNECC"), 10, unitat.Sortida);
+                Programa.Espera(() => p.Estat == "Desconectado", 10, () => p.Estat);
+                Programa.Espera(() => unitat.Sortida.LastIndexOf("<< sc+Stra") > unitat.Sortida.IndexOf(">> CONNECC"), 10, () => unitat.Sortida);
                 unitat.Espera("<< ATH0");
             });
         }
@@ -169,7 +169,7 @@ namespace FenraVia.Tests
 
                 p.Crida("bReset_Click", p.Form, EventArgs.Empty);
                 unitat.Espera("<< ATH0");
-                Programa.Espera(() => p.Estat == "Desconectado", 10, p.Estat);
+                Programa.Espera(() => p.Estat == "Desconectado", 10, () => p.Estat);
             });
         }
     
@@ -191,7 +191,7 @@ namespace FenraVia.Tests
                 soft.Buida();
                 soft.Envia("ATH");
                 soft.Espera("\r\nOK\r\n");
-                Programa.Espera(() => p.Estat == "Desconectado", 10, p.Estat);
+                Programa.Espera(() => p.Estat == "Desconectado", 10, () => p.Estat);
                 unitat.Espera("<< ATH0");
             });
         }
@@ -215,7 +215,7 @@ namespace FenraVia.Tests
                 Assert.Equal("\u0005\u0006\u0010\u0003\u0010\u0034", soft.Espera("\u0003\u0010\u0034"));
                 Thread.Sleep(1200);
                 soft.Envia("+++");
-                Programa.Espera(() => p.Estat == "Desconectado", 10, p.Estat);
+                Programa.Espera(() => p.Estat == "Desconectado", 10, () => p.Estat);
             });
         }
 

@@ -21,17 +21,21 @@ namespace FenraVia.Tests
                 UseShellExecute = false,
                 WorkingDirectory = carpeta,
                 RedirectStandardInput = true,
-                RedirectStandardOutput = true
+                RedirectStandardOutput = true,
+                RedirectStandardError = true
             };
             proces = Process.Start(info);
-            proces.OutputDataReceived += (s, e) =>
+            DataReceivedEventHandler llegeix = (s, e) =>
             {
                 lock (sortida)
                 {
                     sortida.AppendLine(e.Data);
                 }
             };
+            proces.OutputDataReceived += llegeix;
+            proces.ErrorDataReceived += llegeix;
             proces.BeginOutputReadLine();
+            proces.BeginErrorReadLine();
             Espera("preparado");
         }
 
@@ -48,7 +52,7 @@ namespace FenraVia.Tests
 
         public void Espera(string text, int segons = 15)
         {
-            Programa.Espera(() => Sortida.Contains(text), segons, "la unitat no diu \"" + text + "\":\n" + Sortida);
+            Programa.Espera(() => Sortida.Contains(text), segons, () => "la unitat no diu \"" + text + "\"" + (proces.HasExited ? " (ha acabat: " + proces.ExitCode + ")" : "") + ":\n" + Sortida);
         }
 
         // A line on its standard input: an SMS to the unit.
@@ -63,6 +67,7 @@ namespace FenraVia.Tests
             if (!proces.WaitForExit(5000))
             {
                 proces.Kill();
+                proces.WaitForExit();
             }
         }
     }
