@@ -143,17 +143,11 @@ namespace FenraVia.Tests
                     p.EsperaLog("Ya se ha enviado la petición de conexión para este equipo");
                 }
             }
-            carpeta = Programa.NovaCarpeta();
-            using (UnitatGprs(carpeta, "999"))
+            AmbUnitat("Bosch", "", (p, soft, unitat) =>
             {
-                Programari soft;
-                using (Programa p = Prepara(carpeta, "Bosch", out soft))
-                using (soft)
-                {
-                    Connecta(p);
-                    p.EsperaLog("El identificador y/o el abonado de este programa no se corresponde con el del equipo");
-                }
-            }
+                Connecta(p);
+                p.EsperaLog("El identificador y/o el abonado de este programa no se corresponde con el del equipo");
+            }, "999");
         }
 
         [Fact]
@@ -279,12 +273,12 @@ namespace FenraVia.Tests
             }
         }
     
-        // The unit (with more arguments, if given), the program with the panel type and the
-        // software on COM1.
-        private static void AmbUnitat(string central, string mes, Action<Programa, Programari, Unitat> prova)
+        // The unit (with another identifier or more arguments, if given), the program with the
+        // panel type and the software on COM1.
+        private static void AmbUnitat(string central, string mes, Action<Programa, Programari, Unitat> prova, string identificador = "5551234")
         {
             string carpeta = Programa.NovaCarpeta();
-            using (Unitat unitat = UnitatGprs(carpeta, mes: mes))
+            using (Unitat unitat = UnitatGprs(carpeta, identificador, mes))
             {
                 Programari soft;
                 using (Programa p = Prepara(carpeta, central, out soft))

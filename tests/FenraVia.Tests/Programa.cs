@@ -23,9 +23,9 @@ namespace FenraVia.Tests
         public FPrincipal Form;
         private Thread fil;
 
-        // A working folder made from the build output. The tests' registry is their own
-        // (MONO_REGISTRY_PATH), so a first start only needs its settings wiped.
-        public static string NovaCarpeta(bool primeraArrencada = true)
+        // A working folder made from the build output, for a first start. The tests' registry is
+        // their own (MONO_REGISTRY_PATH), so a first start only needs its settings wiped.
+        public static string NovaCarpeta()
         {
             string origen = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../../src/bin/Debug/net48"));
             string carpeta = Path.Combine(Path.GetTempPath(), "fenravia-" + Guid.NewGuid().ToString("N").Substring(0, 8));
@@ -46,13 +46,10 @@ namespace FenraVia.Tests
                 {
                 }
             };
-            if (primeraArrencada)
+            RegistryKey software = Registry.Users.CreateSubKey(@".DEFAULT\Software");
+            foreach (string clau in software.GetSubKeyNames())
             {
-                RegistryKey software = Registry.Users.CreateSubKey(@".DEFAULT\Software");
-                foreach (string clau in software.GetSubKeyNames())
-                {
-                    software.DeleteSubKeyTree(clau);
-                }
+                software.DeleteSubKeyTree(clau);
             }
             return carpeta;
         }
