@@ -880,7 +880,7 @@ namespace FenraVia
 
 
             //Construye el comentario
-            strLlistaErr = "\r" + String.Format("{0:dd/MM/yyy hh:mm:ss.fff}", Convert.ToDateTime(DateTime.Now)) + " ->   " + missatge;
+            strLlistaErr = "\n" + String.Format("{0:dd/MM/yyy hh:mm:ss.fff}", Convert.ToDateTime(DateTime.Now)) + " ->   " + missatge;
             colorLlistaErr = color;
             Invoke(new EventHandler(displayLlistaInfo));
 
@@ -933,7 +933,7 @@ namespace FenraVia
                 else
                     return;
 
-                strbytes = "\r" + String.Format("{0:dd/MM/yyy hh:mm:ss.fff}", Convert.ToDateTime(DateTime.Now)) + " ->   " + strbytes;
+                strbytes = "\n" + String.Format("{0:dd/MM/yyy hh:mm:ss.fff}", Convert.ToDateTime(DateTime.Now)) + " ->   " + strbytes;
 
                 colorAbans = color;
                 diaHoraAbans = diaHoraAra;
@@ -967,7 +967,7 @@ namespace FenraVia
                 // CR and LF are shown as '<' and '~' so a modem reply stays on one log line.
                 missatge = missatge.Replace("\r", "<");
                 missatge = missatge.Replace("\n", "~");
-                strLlista = "\r" + String.Format("{0:dd/MM/yyy hh:mm:ss.fff}", Convert.ToDateTime(DateTime.Now)) + " ->   " + missatge;
+                strLlista = "\n" + String.Format("{0:dd/MM/yyy hh:mm:ss.fff}", Convert.ToDateTime(DateTime.Now)) + " ->   " + missatge;
             }
             try
             {
