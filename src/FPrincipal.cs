@@ -4476,6 +4476,7 @@ namespace FenraVia
                         SetLlistaRebre(Color.Red, "No se puede enviar un SMS: El código de acceso no puede estar vacío");
                         indexGPRS = 0;
                         this.TC_GPRS.SelectedIndex = indexGPRS;
+                        e.Cancel = true;
                         return;
                     }
                     if (string.IsNullOrEmpty(TB_AbonatTalvazo.Text))
@@ -4483,6 +4484,7 @@ namespace FenraVia
                         SetLlistaRebre(Color.Red, "No se puede enviar un SMS: El código de abonado no puede estar vacío");
                         indexGPRS = 0;
                         this.TC_GPRS.SelectedIndex = indexGPRS;
+                        e.Cancel = true;
                         return;
                     }
                     Regex valida = new Regex(@"^(([1-9]?[0-9]|1[0-9]{2}|2[0-4][0-9]|25[0-5])\.){3}([1-9]?[0-9]|1[0-9]{2}|2[0-4][0-9]|25[0-5])$");
@@ -4493,6 +4495,7 @@ namespace FenraVia
                             SetLlistaRebre(Color.Red, "No se puede enviar un SMS: Compruebe que la dirección IP pública sea correcta");
                             indexGPRS = 0;
                             this.TC_GPRS.SelectedIndex = indexGPRS;
+                            e.Cancel = true;
                             return;
                         }
                     }
@@ -4501,6 +4504,7 @@ namespace FenraVia
                         SetLlistaRebre(Color.Red, "No se puede enviar un SMS: La dirección IP pública no puede estar vacía");
                         indexGPRS = 0;
                         this.TC_GPRS.SelectedIndex = indexGPRS;
+                        e.Cancel = true;
                         return;
                     }
                     if (TB_PortPublic.Text == "")
@@ -4508,6 +4512,7 @@ namespace FenraVia
                         SetLlistaRebre(Color.Red, "No se puede enviar un SMS: Compruebe que el puerto de escucha sea correcto");
                         indexGPRS = 0;
                         this.TC_GPRS.SelectedIndex = indexGPRS;
+                        e.Cancel = true;
                         return;
                     }
 

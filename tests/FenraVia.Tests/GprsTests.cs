@@ -183,6 +183,7 @@ namespace FenraVia.Tests
                 p.Ui(() => p.Camp<TabControl>("TC_GPRS").SelectedIndex = 1);
                 p.EsperaLog("No se puede enviar un SMS: El código de acceso no puede estar vacío");
                 Assert.Equal(0, p.Ui(() => p.Camp<TabControl>("TC_GPRS").SelectedIndex));
+                Assert.True(p.Ui(() => p.Camp<TabPage>("tabPage1").Visible && !p.Camp<TabPage>("tabPage2").Visible), "es veu la pàgina de l'SMS");
                 p.Ui(() => { p.Camp<TextBox>("TB_CodiAccesGPRS").Text = "1234"; p.Camp<TextBox>("TB_PortPublic").Text = ""; });
                 p.Ui(() => p.Camp<TabControl>("TC_GPRS").SelectedIndex = 1);
                 p.EsperaLog("No se puede enviar un SMS: Compruebe que el puerto de escucha sea correcto");
