@@ -222,9 +222,13 @@ namespace Unitat
             UdpClient socol = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0));
             IPEndPoint desti = null;
             unitat.envia = b => socol.Send(b, b.Length, desti);
-            // The unit connects to the ip and port that it is given and says hello.
+            // The unit connects to the ip and port that it is given and says hello, with no call up.
             Action<string, int> connecta = (ip, port) =>
             {
+                lock (unitat.pany)
+                {
+                    unitat.Penja();
+                }
                 desti = new IPEndPoint(IPAddress.Parse(ip), port);
                 Log("Conectando a " + desti);
                 unitat.Envia(Salutacio + ":" + abonat + "," + identificador);

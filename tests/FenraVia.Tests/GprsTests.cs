@@ -55,7 +55,7 @@ namespace FenraVia.Tests
         private static void EsperaUnitat(Programa p)
         {
             p.EsperaLog("ahora debe conectarse el programa bidi");
-            Programa.Espera(() => p.Camp<object>("EstatGPRS").ToString() == "Connectat", 5, () => "la unitat no consta connectada");
+            Programa.Espera(() => p.Camp<object>("EstatGPRS").ToString() == "Connectat", 5, () => "la unitat no consta connectada:\n" + p.Log);
         }
 
         // ATD with the identifier: RING and CONNECT reach the software.
@@ -68,7 +68,7 @@ namespace FenraVia.Tests
         }
 
         [Fact]
-        public void Connectar_LaUnitatEsConnecta_ILaTrucadaGalaxyPortaDadesFinsAlEscapament()
+        public void Connectar_LaUnitatEsConnecta_ILaTrucadaGalaxyPortaDadesFinsAlEscapament_IEsTornaAConnectar()
         {
             AmbUnitat("Galaxy", "", (p, soft, unitat) =>
             {
@@ -98,6 +98,16 @@ namespace FenraVia.Tests
                 soft.Envia("+++");
                 soft.Espera("\r\nOK\r\n");
                 p.EsperaLog("Ha finalizado la conexión GPRS/ADSL");
+
+                // The unit takes the next connection with no call up. The call's thread closes the
+                // listener once more as it ends, 0.2 s after the log line: the user clicks later.
+                Thread.Sleep(2000);
+                Connecta(p);
+                EsperaUnitat(p);
+                Truca(p, soft, "\r\nCONNECT_1200\r\n");
+                Thread.Sleep(1200);
+                soft.Envia("+++");
+                soft.Espera("\r\nOK\r\n");
             });
         }
 
