@@ -2,8 +2,10 @@ using System;
 using System.Diagnostics;
 using System.Drawing;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using System.Text;
+using System.Text.RegularExpressions;
 using System.Threading;
 using System.Windows.Forms;
 using FenraVia;
@@ -29,14 +31,17 @@ namespace FenraVia.Tests
         {
             string origen = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../../src/bin/Debug/net48"));
             string carpeta = Path.Combine(Path.GetTempPath(), "fenravia-" + Guid.NewGuid().ToString("N").Substring(0, 8));
-            foreach (string f in Directory.GetFiles(origen, "*", SearchOption.AllDirectories))
+            // A port pair that the program made when it was started there is not copied.
+            foreach (string f in Directory.GetFiles(origen, "*", SearchOption.AllDirectories)
+                .Where(fitxer => !Regex.IsMatch(Path.GetFileName(fitxer), @"^(\.CNC|COM\d)")))
             {
                 string desti = Path.Combine(carpeta, f.Substring(origen.Length + 1));
                 Directory.CreateDirectory(Path.GetDirectoryName(desti));
                 File.Copy(f, desti);
             }
-            // The port pair outlives the program, as a driver's ports do; it ends with the tests.
-            AppDomain.CurrentDomain.ProcessExit += (s, e) =>
+            // The port pair outlives the program, as a driver's ports do; it ends with the tests,
+            // whether the runner unloads their domain or the process ends.
+            EventHandler atura = (s, e) =>
             {
                 try
                 {
@@ -46,6 +51,8 @@ namespace FenraVia.Tests
                 {
                 }
             };
+            AppDomain.CurrentDomain.ProcessExit += atura;
+            AppDomain.CurrentDomain.DomainUnload += atura;
             RegistryKey software = Registry.Users.CreateSubKey(@".DEFAULT\Software");
             foreach (string clau in software.GetSubKeyNames())
             {
