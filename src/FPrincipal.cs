@@ -3399,14 +3399,15 @@ namespace FenraVia
             try
             {
                 RepDades();
-                IPEndPoint endpointsiscom = new IPEndPoint(IPAddress.Any, 0);
-                this.EndPointTalvazo = endpointsiscom;
+                // The sender is kept apart, so a datagram from another address does not change
+                // EndPointTalvazo, where the program sends to the unit.
+                EndPoint endpointsiscom = new IPEndPoint(IPAddress.Any, 0);
 
-                int bytes = this.SocketTalvazo.EndReceiveFrom(ar, ref EndPointTalvazo);
+                int bytes = this.SocketTalvazo.EndReceiveFrom(ar, ref endpointsiscom);
 
                 // Datagrams from any other address are ignored. The comparison throws if no unit
                 // is connected, and the Exception handler below ends the session.
-                if (EndPointTalvazo.ToString() == EndPointTalvazoConnectat.ToString())  //Només treballam amb el IP que volem
+                if (endpointsiscom.ToString() == EndPointTalvazoConnectat.ToString())  //Només treballam amb el IP que volem
                 {
 
                     if (this.flagSocketTalvazo != 2)
@@ -3679,17 +3680,17 @@ namespace FenraVia
             try
             {
 
-                IPEndPoint endpointsiscom = new IPEndPoint(IPAddress.Any, 0);
-                EndPointTalvazo = endpointsiscom;
+                // The sender is kept apart, as in RebreTrucadaTalvazo.
+                EndPoint endpointsiscom = new IPEndPoint(IPAddress.Any, 0);
 
-                int bytes = this.SocketTalvazo.EndReceiveFrom(ar, ref EndPointTalvazo);
+                int bytes = this.SocketTalvazo.EndReceiveFrom(ar, ref endpointsiscom);
                 if (bytes > 0)
                 {
 
                     if (EstatLinia == EstatLiniaType.Transmissio && jaestemconnectats)
                     {
 
-                        if (EndPointTalvazo.ToString() == EndPointTalvazoConnectat.ToString())  //Només treballam amb el IP que volem
+                        if (endpointsiscom.ToString() == EndPointTalvazoConnectat.ToString())  //Només treballam amb el IP que volem
                         {
                             AfegeixBufferRecv(dadesRebudesTalvazo, bytes);
                             RepDades();

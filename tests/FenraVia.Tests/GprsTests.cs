@@ -89,6 +89,12 @@ namespace FenraVia.Tests
                 soft.Envia("ATV1\r");
                 Truca(p, soft, "\r\nCONNECT_1200\r\n");
                 unitat.Espera("<< ATD5551234");
+                // A datagram from another host during the call does not take the unit's place.
+                using (UdpClient altre = new UdpClient())
+                {
+                    altre.Send(new byte[] { 0x41 }, 1, "127.0.0.1", PortEscolta);
+                }
+                Thread.Sleep(500);
                 soft.Envia("hola");
                 Assert.Equal("hola", soft.Espera("hola"));
                 p.EsperaLog(">> Data send:");
