@@ -583,7 +583,7 @@ namespace FenraVia
             {
                 int PortTransmesa = Convert.ToInt32(((TextBox)sender).Text);
                 ((TextBox)sender).Text = Convert.ToString(PortTransmesa);
-                short S = short.Parse(((TextBox)sender).Text);
+                ushort S = ushort.Parse(((TextBox)sender).Text);
             }
             catch
             {

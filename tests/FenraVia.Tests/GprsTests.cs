@@ -183,6 +183,10 @@ namespace FenraVia.Tests
                 p.Ui(() => { p.Camp<TextBox>("TB_IPPublica").Text = "127.0.0.1"; p.Camp<TextBox>("TB_PortPublic").Text = ""; });
                 Connecta(p);
                 p.EsperaLog("Compruebe que el puerto de escucha sea correcto");
+                // Any port up to 65535 is taken as the user leaves the field.
+                p.Ui(() => p.Camp<TextBox>("TB_PortPublic").Text = "40000");
+                p.Crida("PortValid", p.Camp<TextBox>("TB_PortPublic"), EventArgs.Empty);
+                Assert.Equal("40000", p.Ui(() => p.Camp<TextBox>("TB_PortPublic").Text));
                 p.Ui(() => p.Camp<TextBox>("TB_PortPublic").Text = PortEscolta.ToString());
                 p.Tria("CB_tipusPanel", null);
                 Connecta(p);
