@@ -4201,10 +4201,10 @@ namespace FenraVia
             if (RB_GPRS.Checked)
             {
                 string valip = TB_IP.Text;
-                int valport = Convert.ToInt32(TB_Port.Text);
 
                 try
                 {
+                    int valport = Convert.ToInt32(TB_Port.Text);
 
                     string valabonat = "Anul.la=" + TB_AbonatTalvazo.Text + "," + TB_IdentificadorTalvazo.Text;
                     byte[] buffer = Encoding.ASCII.GetBytes(valabonat);
@@ -4313,11 +4313,11 @@ namespace FenraVia
         private void bDesconnectar_Click(object sender, EventArgs e)
         {
             string valip = TB_IP.Text;
-            int valport = Convert.ToInt32(TB_Port.Text);
             if (TC_GPRS.SelectedIndex== 0)
             {
                 try
                 {
+                    int valport = Convert.ToInt32(TB_Port.Text);
                     
                     string valabonat = "Anul.la=" + TB_AbonatTalvazo.Text + "," + TB_IdentificadorTalvazo.Text;
                     byte[] buffer = Encoding.ASCII.GetBytes(valabonat);
@@ -4432,9 +4432,9 @@ namespace FenraVia
                     if (this.EstatGPRS == EstatGPRSType.EsperantTalvaZo)
                     {
                         string valip = TB_IP.Text;
-                        int valport = Convert.ToInt32(TB_Port.Text);
                         try
                         {
+                            int valport = Convert.ToInt32(TB_Port.Text);
 
                             string valabonat = "Anul.la=" + TB_AbonatTalvazo.Text + "," + TB_IdentificadorTalvazo.Text;
                             byte[] buffer = Encoding.ASCII.GetBytes(valabonat);

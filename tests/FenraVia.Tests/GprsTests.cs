@@ -207,7 +207,12 @@ namespace FenraVia.Tests
                 p.Ui(() => { p.Camp<TextBox>("TB_CodiAccesGPRS").Text = "1234"; p.Camp<TextBox>("TB_PortPublic").Text = ""; });
                 p.Ui(() => p.Camp<TabControl>("TC_GPRS").SelectedIndex = 1);
                 p.EsperaLog("No se puede enviar un SMS: Compruebe que el puerto de escucha sea correcto");
-                p.Ui(() => p.Camp<TextBox>("TB_PortPublic").Text = PortEscolta.ToString());
+                // An SMS needs no centre port: Cancel ends its wait without one.
+                p.Ui(() => { p.Camp<TextBox>("TB_PortPublic").Text = PortEscolta.ToString(); p.Camp<TextBox>("TB_Port").Text = ""; });
+                p.Ui(() => p.Camp<TabControl>("TC_GPRS").SelectedIndex = 1);
+                p.Crida("bDesconnectar_Click", p.Form, EventArgs.Empty);
+                p.EsperaLog("Se ha anulado la petición de conexión realizada al equipo TalvaZo a través de un SMS");
+                Assert.Equal(0, p.Ui(() => p.Camp<TabControl>("TC_GPRS").SelectedIndex));
 
                 p.Ui(() => p.Camp<TabControl>("TC_GPRS").SelectedIndex = 1);
                 string sms = p.Ui(() => p.Camp<TextBox>("TB_SMS").Text);
@@ -243,6 +248,10 @@ namespace FenraVia.Tests
                     p.Crida("bReset_Click", p.Form, EventArgs.Empty);
                     unitat.Espera("centro >> anC");
                     Assert.Equal("CONECTAR", p.Ui(() => p.Camp<Button>("bConnectar").Text));
+                    // With no centre port, Reset cannot reach the centre but still ends.
+                    p.Ui(() => p.Camp<TextBox>("TB_Port").Text = "");
+                    p.Crida("bReset_Click", p.Form, EventArgs.Empty);
+                    p.Ui(() => p.Camp<TextBox>("TB_Port").Text = PortCentre.ToString());
 
                     Connecta(p);
                     p.EsperaLog("Esperando la conexión del");
