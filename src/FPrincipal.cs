@@ -2504,13 +2504,13 @@ namespace FenraVia
                 {
                     // Port and buffer are cleared before the pump threads start, so no bytes from
                     // call set-up reach the panel software.
-                    Monitor.Enter(this, ref lockTaken);
+                    Monitor.Enter(this.rb_buffer, ref lockTaken);
                     this.SP_Com.ReadExisting();
                     this.rb_buffer.Clear();
                 }
                 finally
                 {
-                    if (lockTaken) Monitor.Exit(this);
+                    if (lockTaken) Monitor.Exit(this.rb_buffer);
                 }
                 bufferrecv = new byte[1024];
                 indexrecv = 0;
@@ -2574,9 +2574,10 @@ namespace FenraVia
                         try
                         {
                             Monitor.Enter(this.rb_buffer, ref lockTaken);
-                            // The wait happens only while th is set. read_from_client clears th
-                            // and pulses rb_buffer so this wait ends.
-                            if (th != null)
+                            // The wait happens only while th is set and rb_buffer is empty, so a
+                            // Pulse given before this thread took the lock is not lost.
+                            // read_from_client clears th and pulses rb_buffer so this wait ends.
+                            if (th != null && this.rb_buffer.Count == 0)
                             {
                                 Monitor.Wait(this.rb_buffer);
                             }
