@@ -624,6 +624,7 @@ namespace FenraVia
                 Editor_Registre.SetValue("CodiAccesCentral", TB_CodiAccesCRA.Text);
                 Editor_Registre.SetValue("IPPublica", TB_IPPublica.Text);
                 Editor_Registre.SetValue("PortEscolta", TB_PortPublic.Text);
+                Editor_Registre.Close();
 
             }
             catch (Exception ex1)
@@ -729,16 +730,16 @@ namespace FenraVia
                     process.StartInfo.CreateNoWindow = true;
                     process.Start();
 
-                    // stderr is read to the end before stdout. If the tool filled the stdout pipe
-                    // first, both processes would block.
-                    string error = process.StandardError.ReadToEnd();
+                    // stderr is read while stdout is read to the end, so the tool never blocks on
+                    // a full pipe.
+                    System.Threading.Tasks.Task<string> error = process.StandardError.ReadToEndAsync();
                     string output;
                     using (StreamReader matx = process.StandardOutput)
                         output = matx.ReadToEnd();
                     process.WaitForExit();
                     if (process.ExitCode != 0)
                     {
-                        variable = "Error en la configuración del módem: " + process.ExitCode + "\n\r" + error;
+                        variable = "Error en la configuración del módem: " + process.ExitCode + "\n\r" + error.Result;
 
                     }
                     else
@@ -901,7 +902,7 @@ namespace FenraVia
             string strbytes = " ";
             // A new log line with a time stamp starts when the colour changes, after 300 ms, or
             // for every send and receive chunk. Otherwise the dots are added to the current line.
-            if ((colorAbans != color) || (dif.Milliseconds > 300) || color == Color.DarkGreen || color == Color.Lime || color == Color.Chocolate || color == Color.DarkKhaki)
+            if ((colorAbans != color) || (dif.TotalMilliseconds > 300) || color == Color.DarkGreen || color == Color.Lime || color == Color.Chocolate || color == Color.DarkKhaki)
             {
                 if (color == Color.Chocolate)
                 {
