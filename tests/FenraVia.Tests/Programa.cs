@@ -29,7 +29,7 @@ namespace FenraVia.Tests
         // their own (MONO_REGISTRY_PATH), so a first start only needs its settings wiped.
         public static string NovaCarpeta()
         {
-            string origen = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../../src/bin/Debug/net48"));
+            string origen = Path.GetFullPath(Path.Combine(Path.GetDirectoryName(typeof(Programa).Assembly.Location), "../../../../../src/bin/Debug/net48"));
             string carpeta = Path.Combine(Path.GetTempPath(), "fenravia-" + Guid.NewGuid().ToString("N").Substring(0, 8));
             // A port pair that the program made when it was started there is not copied.
             foreach (string f in Directory.GetFiles(origen, "*", SearchOption.AllDirectories)
@@ -68,6 +68,10 @@ namespace FenraVia.Tests
             ManualResetEvent llest = new ManualResetEvent(false);
             p.fil = new Thread(() =>
             {
+                // The pointer is kept off the windows: Mono's X11 driver has one hover timer for
+                // all window threads, and the splash's thread and the window's, both under the
+                // pointer at the screen's centre, would race on it as they open.
+                Cursor.Position = new Point(0, 0);
                 p.Form = new FPrincipal();
                 p.Form.Shown += (s, e) => llest.Set();
                 Application.Run(p.Form);
