@@ -300,11 +300,11 @@ namespace FenraVia
             }
             TipusCentrals = File.ReadAllLines("Centrals34.ctr"); //Obtiene la lista de las centrales soportadas
             CB_tipusPanel.Items.Clear();
-            string train;
+            string nomCentral;
             foreach (string linia in TipusCentrals)
             {
-                train = linia.Split(',')[0];
-                CB_tipusPanel.Items.Add(train);     //Llena el combobox de centrales de alarma
+                nomCentral = linia.Split(',')[0];
+                CB_tipusPanel.Items.Add(nomCentral);     //Llena el combobox de centrales de alarma
             }
             return true;
         }
@@ -717,7 +717,7 @@ namespace FenraVia
         #endregion
         private string ExecutarComandes(string comanda)
         {
-            string variable = "";
+            string resultat = "";
             try
             {
                 using (Process process = new Process())
@@ -734,25 +734,25 @@ namespace FenraVia
                     // a full pipe.
                     System.Threading.Tasks.Task<string> error = process.StandardError.ReadToEndAsync();
                     string output;
-                    using (StreamReader matx = process.StandardOutput)
-                        output = matx.ReadToEnd();
+                    using (StreamReader lectorSortida = process.StandardOutput)
+                        output = lectorSortida.ReadToEnd();
                     process.WaitForExit();
                     if (process.ExitCode != 0)
                     {
-                        variable = "Error en la configuración del módem: " + process.ExitCode + "\n\r" + error.Result;
+                        resultat = "Error en la configuración del módem: " + process.ExitCode + "\n\r" + error.Result;
 
                     }
                     else
                     {
-                        variable = output;
+                        resultat = output;
                     }
                 }
             }
             catch (Exception e)
             {
-                variable = "Error en la configuración del módem: " + e.Message + ". Póngase en contacto con su distribuidor";
+                resultat = "Error en la configuración del módem: " + e.Message + ". Póngase en contacto con su distribuidor";
             }
-            return variable;
+            return resultat;
         }                
         private bool ExisteixParell()
         {
@@ -1143,7 +1143,7 @@ namespace FenraVia
             //TROBA ELS PORTS DEL SISTEMA
             string[] listaPorts = System.IO.Ports.SerialPort.GetPortNames();
             string resposta = ExecutarComandes("list");
-            int index, reponse;
+            int index, retorn;
             string[] ports = new string[20];
             int j = 0;
             // Pulls every "COMn" token out of the "list" output. The ports it finds are removed
@@ -1152,8 +1152,8 @@ namespace FenraVia
             while(resposta.Length>3 )
             {
                 index = resposta.IndexOf("COM");
-                reponse = resposta.IndexOf('\n');
-                if (reponse < index)
+                retorn = resposta.IndexOf('\n');
+                if (retorn < index)
                 {
                     resposta = resposta.Substring(index);
                 }
@@ -1163,14 +1163,14 @@ namespace FenraVia
                 }
                 else
                 {
-                    if (reponse<0)
+                    if (retorn<0)
                     {
-                        reponse = resposta.Length;
+                        retorn = resposta.Length;
                     }
-                    ports[j] = resposta.Substring(index, reponse - index);
+                    ports[j] = resposta.Substring(index, retorn - index);
                     
                     j++;
-                    resposta = resposta.Substring(reponse + 1);
+                    resposta = resposta.Substring(retorn + 1);
                 }                
             }
             foreach (string port in ports)
@@ -2546,14 +2546,14 @@ namespace FenraVia
                         break;
                     }
                     //Mirem bytes al port i avisam
-                    byte[] bijo;
+                    byte[] dades;
                     int bufferSize;
                     lockTaken = false;
                     try
                     {
                         Monitor.Enter(this.rb_buffer, ref lockTaken);
                         bufferSize = this.rb_buffer.Count;
-                        bijo = this.rb_buffer.ToArray();
+                        dades = this.rb_buffer.ToArray();
                         this.rb_buffer.Clear();
                     }
                     finally
@@ -2562,8 +2562,8 @@ namespace FenraVia
                     }
                     if (bufferSize > 0)
                     {
-                        SP_Com.Write(bijo, 0, bufferSize);
-                        SetLlistaCOMHexa(Color.DarkGreen, bijo, bufferSize);
+                        SP_Com.Write(dades, 0, bufferSize);
+                        SetLlistaCOMHexa(Color.DarkGreen, dades, bufferSize);
                         TransmetDades();
                         tempssenseresposta = 25;
                         enviat1034 = 1;
@@ -2861,12 +2861,12 @@ namespace FenraVia
                         }
                         tempssenseresposta = 25;
                         RepDades();
-                        String coses = System.Text.Encoding.UTF8.GetString(buffer, 0, bytes);
-                        if (coses.Length > 0)
+                        String textRebut = System.Text.Encoding.UTF8.GetString(buffer, 0, bytes);
+                        if (textRebut.Length > 0)
                         {
-                            if ((coses.ToUpper().IndexOf("CARRIER") >= 0) || (coses.IndexOf("TalvaZo <") >= 0))
+                            if ((textRebut.ToUpper().IndexOf("CARRIER") >= 0) || (textRebut.IndexOf("TalvaZo <") >= 0))
                             {
-                                if (coses.ToUpper().IndexOf("CARRIER") >= 0)
+                                if (textRebut.ToUpper().IndexOf("CARRIER") >= 0)
                                 {
                                     SetLlistaRebre(Color.Green, "Ha finalizado la comunicación con la Central ");
                                 }
