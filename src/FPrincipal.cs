@@ -159,8 +159,6 @@ namespace FenraVia
         }
         private void FPrincipal_Load(object sender, EventArgs e)
         {
-            DateTime dia = DateTime.Now;
-
             if (!CarregaCentrals())
             {
                 MessageBox.Show("      No se dispone de información sobre las Centrales de Alarma     \r      El programa se cerrará.     ",
@@ -518,8 +516,7 @@ namespace FenraVia
             {
                 string whatIsMyIp = "http://checkip.dyndns.org";
                 WebClient wc = new WebClient();
-                string requestHtml = "";
-                requestHtml = wc.DownloadString(whatIsMyIp);
+                string requestHtml = wc.DownloadString(whatIsMyIp);
                 int first = requestHtml.IndexOf("Address:", StringComparison.Ordinal) + "Address:".Length;
                 int last = requestHtml.IndexOf("</body>", StringComparison.Ordinal);
                 // More than 20 characters between the markers is taken as a page without an IPv4
@@ -583,7 +580,7 @@ namespace FenraVia
             {
                 int PortTransmesa = Convert.ToInt32(((TextBox)sender).Text);
                 ((TextBox)sender).Text = Convert.ToString(PortTransmesa);
-                ushort S = ushort.Parse(((TextBox)sender).Text);
+                ushort.Parse(((TextBox)sender).Text);
             }
             catch
             {
@@ -881,7 +878,7 @@ namespace FenraVia
 
 
             //Construye el comentario
-            strLlistaErr = "\n" + String.Format("{0:dd/MM/yyy hh:mm:ss.fff}", Convert.ToDateTime(DateTime.Now)) + " ->   " + missatge;
+            strLlistaErr = "\n" + String.Format("{0:dd/MM/yyy hh:mm:ss.fff}", DateTime.Now) + " ->   " + missatge;
             colorLlistaErr = color;
             Invoke(new EventHandler(displayLlistaInfo));
 
@@ -934,7 +931,7 @@ namespace FenraVia
                 else
                     return;
 
-                strbytes = "\n" + String.Format("{0:dd/MM/yyy hh:mm:ss.fff}", Convert.ToDateTime(DateTime.Now)) + " ->   " + strbytes;
+                strbytes = "\n" + String.Format("{0:dd/MM/yyy hh:mm:ss.fff}", DateTime.Now) + " ->   " + strbytes;
 
                 colorAbans = color;
                 diaHoraAbans = diaHoraAra;
@@ -968,7 +965,7 @@ namespace FenraVia
                 // CR and LF are shown as '<' and '~' so a modem reply stays on one log line.
                 missatge = missatge.Replace("\r", "<");
                 missatge = missatge.Replace("\n", "~");
-                strLlista = "\n" + String.Format("{0:dd/MM/yyy hh:mm:ss.fff}", Convert.ToDateTime(DateTime.Now)) + " ->   " + missatge;
+                strLlista = "\n" + String.Format("{0:dd/MM/yyy hh:mm:ss.fff}", DateTime.Now) + " ->   " + missatge;
             }
             try
             {
@@ -1137,9 +1134,6 @@ namespace FenraVia
 
         private void CB_Com_DropDown(object sender, EventArgs e)
         {
-            bool trobat = false;
-            bool existeix = false;
-
             //TROBA ELS PORTS DEL SISTEMA
             string[] listaPorts = System.IO.Ports.SerialPort.GetPortNames();
             string resposta = ExecutarComandes("list");
@@ -1752,7 +1746,7 @@ namespace FenraVia
             {
                 if (EstatLinia != EstatLiniaType.Penjat && EstatLinia != EstatLiniaType.Connectant)
                 {
-                    if (centralactual.IndexOf("Napco") >= 0 && modemMode == 0)
+                    if (centralactual.IndexOf("Napco") >= 0 && modemMode == ModemModeType.comanda)
                     {
                         RespostaAT(RespostaATType.OK);
                     }
@@ -3097,8 +3091,7 @@ namespace FenraVia
             try
             {
                 byte[] buffer = new byte[256];
-                IPEndPoint endpoint = new IPEndPoint(IPAddress.Any, Convert.ToInt32(this.TB_PortPublic.Text));
-                EndPoint endPoint = endpoint;
+                EndPoint endPoint = new IPEndPoint(IPAddress.Any, Convert.ToInt32(this.TB_PortPublic.Text));
                 // The receive uses the socket used for sending, which is not bound to the public
                 // port. The endpoint built above only receives the sender's address.
                 int bytes = this.SocketCra.ReceiveFrom(buffer, ref endPoint);
@@ -3199,8 +3192,7 @@ namespace FenraVia
                     this.SocketTalvazo.ReceiveBufferSize = 65535;
                     this.SocketTalvazo.Bind(IPendPointTalvazo);
 
-                    IPEndPoint endpointsiscom = new IPEndPoint(IPAddress.Any, 0);
-                    this.EndPointTalvazo = endpointsiscom;
+                    this.EndPointTalvazo = new IPEndPoint(IPAddress.Any, 0);
                     PrimeraConnexioTalvazo = false;
                     EndPointTalvazoConnectat = null;
                 }
@@ -3225,8 +3217,7 @@ namespace FenraVia
             try
             {
                 RepDades();
-                IPEndPoint endpointsiscom = new IPEndPoint(IPAddress.Any, 0);
-                this.EndPointTalvazo = endpointsiscom;
+                this.EndPointTalvazo = new IPEndPoint(IPAddress.Any, 0);
 
                 int bytes = this.SocketTalvazo.EndReceiveFrom(ar, ref EndPointTalvazo);
                 if (this.flagSocketTalvazo != 1)
@@ -4217,8 +4208,7 @@ namespace FenraVia
                     SocketCra.SendTo(buffer, buffer.Length, SocketFlags.None, IPendPointCra);
 
                     byte[] buffer2 = new byte[256];
-                    IPEndPoint endpoint = new IPEndPoint(IPAddress.Any, Convert.ToInt32(TB_PortPublic.Text));
-                    EndPoint endPoint = endpoint;
+                    EndPoint endPoint = new IPEndPoint(IPAddress.Any, Convert.ToInt32(TB_PortPublic.Text));
                     int bytes = this.SocketCra.ReceiveFrom(buffer2, ref endPoint);
 
                     if (bytes > 0)
@@ -4331,8 +4321,7 @@ namespace FenraVia
                     SocketCra.SendTo(buffer, buffer.Length, SocketFlags.None, IPendPointCra);
 
                     byte[] buffer2 = new byte[256];
-                    IPEndPoint endpoint = new IPEndPoint(IPAddress.Any, Convert.ToInt32(TB_PortPublic.Text));
-                    EndPoint endPoint = endpoint;
+                    EndPoint endPoint = new IPEndPoint(IPAddress.Any, Convert.ToInt32(TB_PortPublic.Text));
                     int bytes = this.SocketCra.ReceiveFrom(buffer2, ref endPoint);
 
                     if (bytes > 0)
@@ -4447,8 +4436,7 @@ namespace FenraVia
                             SocketCra.SendTo(buffer, buffer.Length, SocketFlags.None, IPendPointCra);
 
                             byte[] buffer2 = new byte[256];
-                            IPEndPoint endpoint = new IPEndPoint(IPAddress.Any, Convert.ToInt32(TB_PortPublic.Text));
-                            EndPoint endPoint = endpoint;
+                            EndPoint endPoint = new IPEndPoint(IPAddress.Any, Convert.ToInt32(TB_PortPublic.Text));
                             int bytes = this.SocketCra.ReceiveFrom(buffer2, ref endPoint);
 
                             if (bytes > 0)
