@@ -25,11 +25,15 @@ namespace FenraVia.Tests
         public FPrincipal Form;
         private Thread fil;
 
+        // The tests' build folder. The runner runs them in its own domain, whose base folder is
+        // the runner's.
+        public static readonly string CarpetaProves = Path.GetDirectoryName(typeof(Programa).Assembly.Location);
+
         // A working folder made from the build output, for a first start. The tests' registry is
         // their own (MONO_REGISTRY_PATH), so a first start only needs its settings wiped.
         public static string NovaCarpeta()
         {
-            string origen = Path.GetFullPath(Path.Combine(Path.GetDirectoryName(typeof(Programa).Assembly.Location), "../../../../../src/bin/Debug/net48"));
+            string origen = Path.GetFullPath(Path.Combine(CarpetaProves, "../../../../../src/bin/Debug/net48"));
             string carpeta = Path.Combine(Path.GetTempPath(), "fenravia-" + Guid.NewGuid().ToString("N").Substring(0, 8));
             // A port pair that the program made when it was started there is not copied.
             foreach (string f in Directory.GetFiles(origen, "*", SearchOption.AllDirectories)

@@ -16,7 +16,7 @@ namespace FenraVia.Tests
 
         public Unitat(string carpeta, string args, string exe = "Unitat.exe")
         {
-            ProcessStartInfo info = new ProcessStartInfo("mono", Path.Combine(Path.GetDirectoryName(typeof(Programa).Assembly.Location), exe) + " " + args)
+            ProcessStartInfo info = new ProcessStartInfo("mono", Path.Combine(Programa.CarpetaProves, exe) + " " + args)
             {
                 UseShellExecute = false,
                 WorkingDirectory = carpeta,
